@@ -34,7 +34,7 @@ namespace Config.Reader
                             continue;
                         }
 
-                        if (!string.IsNullOrEmpty(";") && line.StartsWith(";"))
+                        if (line.StartsWith(";"))
                         {
                             continue;
                         }
